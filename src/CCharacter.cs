@@ -9,7 +9,7 @@ public class CCharacter
 {
     public CharacterData data;
     public int reputation;
-    public Dictionary<string, string> variables;
+    public Dictionary<string, string> variables = new Dictionary<string, string>();
     private Dictionary<string, Sprite> _sprites;
 
     public void SetData(CharacterData aData)

@@ -254,13 +254,13 @@ public class CDialogueInterpreter
     }
 
     /// <summary>
-    /// Vars are reset only on request; the Clear call expects the dictionary to exist already.
+    /// Vars are reset only on request.
     /// </summary>
     public void StartDialogue(bool resetVars = false)
     {
         _currentNode = _start;
 
-        if (resetVars)
+        if (resetVars && _variables != null)
             _variables.Clear();
     }
 
@@ -293,7 +293,8 @@ public class CDialogueInterpreter
                     }
                 }
 
-                if (!done && defaultNode != null)
+                // With no match and no default the dialogue ends.
+                if (!done)
                     _currentNode = defaultNode;
             }
         }

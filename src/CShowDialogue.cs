@@ -91,6 +91,7 @@ public class CShowDialogue : MonoBehaviour
         // Each entry to the scene restarts from the first character and round 0.
         CGlobal.currentCharacter = 0;
         CGlobal.round = 0;
+        CGlobal.Inst.ClearCharacters();
 
         if (!CGlobal.usingArgs)
         {
@@ -203,6 +204,7 @@ public class CShowDialogue : MonoBehaviour
     private void LoadDialogue(string aText)
     {
         _dialogue = new CDialogueInterpreter(aText);
+        _dialogue.OverrideVariables(_character.variables);
         // Reputation branches compare against the character's reputation instead of a dialogue
         // variable.
         _dialogue.AddBranchException(REPUTATION, ReputationBranch);

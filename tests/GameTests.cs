@@ -34,6 +34,8 @@ public class GameTests
             Assert.Contains("Character: mira_neutral", tLog);
             Assert.Contains("[sound] footsteps", tLog);
             Assert.Contains("Says: You came back! I hoped you would.", tLog);
+            // The final conversation branches on what the same character's first meeting set.
+            Assert.Contains("Says: Shall we walk in the rain together?", tLog);
             Assert.Contains("[sound] game over music", tLog);
         }
     }

@@ -59,6 +59,26 @@ public class InterpreterTests
     }
 
     [Fact]
+    public void BranchMatchingNothingWithNoDefaultEndsTheDialogue()
+    {
+        CDialogueInterpreter tDialogue = Start("[{'type':'Start','next':'a'},{'id':'a','type':'Text','name':'A','next':'b'}," +
+            "{'id':'b','type':'Branch','variable':'v','branches':{'1':'a'}}]");
+        tDialogue.Advance();
+        Assert.Null(tDialogue.currentNode);
+    }
+
+    [Fact]
+    public void StartDialogueResetsVariablesAndStartsWhenThereAreNone()
+    {
+        CDialogueInterpreter tDialogue = new CDialogueInterpreter("[{\"type\":\"Start\",\"next\":\"a\"},{\"id\":\"a\",\"type\":\"Text\",\"name\":\"A\"}]");
+        tDialogue.StartDialogue(true);
+        Assert.Equal("A", tDialogue.currentNode.text);
+        tDialogue.SetVar("v", "1");
+        tDialogue.StartDialogue(true);
+        Assert.Empty(tDialogue.GetVariables());
+    }
+
+    [Fact]
     public void NodeRunsRegisteredInstructionsWithTheirArgumentsAndIgnoresOthers()
     {
         CDialogueInterpreter tDialogue = Start("[{'type':'Start','next':'a'},{'id':'a','type':'Text','name':'A','next':'n'}," +
