@@ -15,7 +15,7 @@ namespace UnityEngine.Audio
     {
         public AudioMixerSnapshot FindSnapshot(string aName)
         {
-            return new AudioMixerSnapshot { name = aName, audioMixer = this };
+            return new AudioMixerSnapshot { name = aName };
         }
 
         public void TransitionToSnapshots(AudioMixerSnapshot[] aSnapshots, float[] aWeights, float aTimeToReach)
@@ -27,8 +27,6 @@ namespace UnityEngine.Audio
 
     public class AudioMixerSnapshot : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
-
         /// <summary>
         /// Not Unity's API: the weight that the last transition gave this snapshot.
         /// </summary>
