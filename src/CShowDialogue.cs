@@ -151,7 +151,6 @@ public class CShowDialogue : MonoBehaviour
                 }, () =>
                 {
                     LoadWinner();
-                    _transition = false;
                 });
         }
     }
@@ -174,8 +173,8 @@ public class CShowDialogue : MonoBehaviour
     {
         yield return new WaitForSeconds(aTime);
         ReadDialogue(aText);
-        // Clears the transition flag even if no transition set it, which lets input through once
-        // the text starts.
+        // Clears the flag set when the last conversation ended, which lets input through once the
+        // text starts.
         _transition = false;
     }
 
@@ -281,8 +280,9 @@ public class CShowDialogue : MonoBehaviour
         }
         else
         {
-            // A null node ends the conversation: round 0 moves to the next character, the final
-            // round loads scene 2.
+            // A null node ends the conversation and blocks input until the next one is read: round 0
+            // moves to the next character, the final round loads scene 2.
+            _transition = true;
             if (CGlobal.round == 0)
                 LoadNextCharacter();
             else

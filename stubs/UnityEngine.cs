@@ -320,7 +320,7 @@ namespace UnityEngine
     /// </summary>
     public static class Graphics
     {
-        public static void Blit(RenderTexture aSource, RenderTexture aDest, Material aMaterial)
+        public static void Blit(RenderTexture aSource, RenderTexture aDest, Material aMaterial = null)
         {
         }
     }

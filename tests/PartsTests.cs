@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using PelrezaTools.Audio;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -100,5 +102,33 @@ public class PartsTests
         tHandler.PlayEvent(0);
         Assert.Equal(1, tCalls);
         Object.Destroy(tHandler.gameObject);
+    }
+
+    [Fact]
+    public void KeysPressedWhileTheNextCharacterTheWinnerOrGameOverLoadsAreIgnored()
+    {
+        typeof(CGlobal).GetProperty("usingArgs").SetValue(null, false);
+        TextWriter tStdErr = System.Console.Error;
+        StringWriter tErrors = new StringWriter();
+        System.Console.SetError(tErrors);
+        SceneManager.LoadSceneAsync(1);
+        EngineLoop.Frame(FRAME_TIME);
+        // A key on every frame, or the first option where options are shown, until game over.
+        int tFrames = 0;
+        for (; tFrames < 5000 && Object.FindObjectOfType<CShowDialogue>() != null; tFrames++)
+        {
+            Button[] tButtons = Object.FindObjectsOfType<Button>();
+            if (tButtons.Length > 0)
+                tButtons[0].onClick.Invoke();
+            else
+                EngineLoop.PressKey();
+            EngineLoop.Frame(FRAME_TIME);
+        }
+        System.Console.SetError(tStdErr);
+        SceneManager.LoadSceneAsync(0);
+        RunFrames();
+
+        Assert.InRange(tFrames, 1, 4999);
+        Assert.Equal(string.Empty, tErrors.ToString());
     }
 }
