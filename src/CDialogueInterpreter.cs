@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using System.Linq;
 using SimpleJSON;
-using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Builds a node graph from a JSON array of nodes, then walks it; Set, Branch and Node entries run
@@ -98,7 +96,7 @@ public class CDialogueInterpreter
             // The Start entry is still built as a node, of fallback type Node, but its next id
             // becomes the entry point.
             if (type == TYPE_START)
-                startID = (string)dNode[NEXT];
+                startID = dNode[NEXT];
 
             NodeData nData = new NodeData();
             nData.id = dNode[ID].Value;
@@ -134,13 +132,13 @@ public class CDialogueInterpreter
             {
                 choices[i] = new string[1];
                 // Without a choices list the node has exactly one successor, taken from next.
-                choices[i][0] = (string)dNode[NEXT];
+                choices[i][0] = dNode[NEXT];
             }
 
             if (nData.type == Type.Branch)
             {
                 JSONNode jBranches = dNode[BRANCHES];
-                nData.varName = (string)dNode[VARIABLE];
+                nData.varName = dNode[VARIABLE];
                 // Branch targets and their matching values are kept in parallel arrays at the same
                 // index; a branch without an object falls back to a pass-through Node.
                 if (jBranches.Tag == JSONNodeType.Object)
@@ -162,7 +160,7 @@ public class CDialogueInterpreter
             {
                 nData.values = new string[1];
                 nData.values[0] = dNode[VALUE].Value;
-                nData.varName = (string)dNode[VARIABLE];
+                nData.varName = dNode[VARIABLE];
             }
 
             _nodes[i] = nData;

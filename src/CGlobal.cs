@@ -57,9 +57,8 @@ public class CGlobal : MonoBehaviour
         _characters = new CCharacter[_charactersData.Length];
         for (int i = 0; i < _characters.Length; i++)
         {
-            CharacterData aData = _charactersData[i];
             CCharacter nChar = new CCharacter();
-            nChar.SetData(aData);
+            nChar.SetData(_charactersData[i]);
             _characters[i] = nChar;
         }
         // Characters are shuffled once per run, so meeting order differs between runs.
